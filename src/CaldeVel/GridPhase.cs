@@ -1,0 +1,10 @@
+namespace Alranix.REPO.TheGrid
+{
+    internal enum GridPhase
+    {
+        Waiting,
+        Countdown,
+        Racing,
+        Finished
+    }
+}
