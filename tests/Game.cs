@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Alranix.REPO.TheGrid;
 using Photon.Pun;
@@ -37,8 +38,10 @@ internal static class Game
         PhotonNetwork.IsMasterClient = master;
         PhotonNetwork.RoomCache.Clear();
         Input.HeldKeys.Clear();
+        GUI.Drawn.Clear();
         CaldeVelPlugin.Settings.ForceGridLevel.Value = grid;
         CaldeVelPlugin.Settings.CountdownSeconds.Value = 3;
+        CaldeVelPlugin.Settings.TrailLifetime.Value = 5f;
         Run.playerNames = new() { "Ann", "Bob", "Cid" };
         Run.playerNames.RemoveRange(players, 3 - players);
         Run.localPlayerIndex = localIndex;
@@ -62,4 +65,23 @@ internal static class Game
     }
 
     public static int Scene => SceneManager.GetActiveScene().handle;
+
+    // What the HUD draws in the middle of the screen this frame (countdown, banner), shadows left out.
+    public static string Center => string.Join(" | ", GUI.Drawn.Where(l => l.color.a > 0.9f && l.rect.x == 0f).Select(l => l.text));
+
+    public static int Mph => GUI.Drawn.Where(l => l.color.a > 0.9f && l.rect.x > 0f && l.text != "MPH").Select(l => int.Parse(l.text)).FirstOrDefault(-1);
+
+    // Loads the Grid, puts the local rider at start (heading +x) during the countdown and runs to the frame the race starts.
+    public static void Race(Vector3 start, int players = 1, float trailLifetime = 5f)
+    {
+        Load(true, players, 0, players > 1 ? new Photon.Realtime.Room { PlayerCount = players } : null);
+        CaldeVelPlugin.Settings.TrailLifetime.Value = trailLifetime;
+        Until(() => Center.StartsWith("1"));
+        Local.position = start;
+        Until(() => Center == string.Empty);
+    }
+
+    public static Transform Local => PlayerController.instance.transform;
+
+    public static PlayerAvatar Avatar(int index) => GameDirector.instance.PlayerList[index];
 }

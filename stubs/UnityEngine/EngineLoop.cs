@@ -56,7 +56,7 @@ namespace UnityEngine
 
         public static void Run(float seconds)
         {
-            for (float t = 0f; t < seconds; t += Time.deltaTime)
+            for (int frame = Mathf.RoundToInt(seconds / Time.deltaTime); frame > 0; frame--)
             {
                 Step();
             }
