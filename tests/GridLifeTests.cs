@@ -33,6 +33,9 @@ public class GridLifeTests
         AudioSource bob = Sound("Alranix Light Bike 2001");
         Assert.All(new[] { ann, bob }, engine => Assert.True(engine.isPlaying && engine.loop && engine.clip == GridAudio.EngineClip));
         Assert.Equal(0.6f, ann.pitch, 2);
+        float[] hum = new float[GridAudio.EngineClip.samples];
+        GridAudio.EngineClip.GetData(hum, 0);
+        Assert.InRange(hum.Max(), 0.3f, 1f);
         AudioSource music = Sound("Alranix Grid Music");
         Assert.True(music.isPlaying && music.loop && music.clip == GridAudio.MusicClip);
 

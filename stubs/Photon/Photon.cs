@@ -103,10 +103,6 @@ namespace Photon.Pun
             {
                 RoomCache.RemoveAll(cached => cached.code == eventCode);
             }
-            if (raiseEventOptions.Receivers != ReceiverGroup.Others)
-            {
-                NetworkingClient.Deliver(eventCode, eventContent);
-            }
             return true;
         }
     }
@@ -119,7 +115,7 @@ namespace Photon.Pun
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
-            if (target == RpcTarget.Others || (target == RpcTarget.MasterClient && PhotonNetwork.InRoom && !PhotonNetwork.IsMasterClient))
+            if (target == RpcTarget.Others)
             {
                 return;
             }

@@ -33,13 +33,13 @@ namespace UnityEngine
 
         public bool SetData(float[] data, int offsetSamples)
         {
-            System.Array.Copy(data, 0, _samples, offsetSamples * channels, Mathf.Min(data.Length, _samples.Length - offsetSamples * channels));
+            System.Array.Copy(data, 0, _samples, offsetSamples * channels, System.Math.Min(data.Length, _samples.Length - offsetSamples * channels));
             return true;
         }
 
         public bool GetData(float[] data, int offsetSamples)
         {
-            System.Array.Copy(_samples, offsetSamples * channels, data, 0, Mathf.Min(data.Length, _samples.Length - offsetSamples * channels));
+            System.Array.Copy(_samples, offsetSamples * channels, data, 0, System.Math.Min(data.Length, _samples.Length - offsetSamples * channels));
             return true;
         }
     }

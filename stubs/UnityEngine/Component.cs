@@ -84,11 +84,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopAllCoroutines()
-        {
-            _coroutines.Clear();
-        }
-
         internal void AwakeOnce()
         {
             if (!_awoken)
@@ -122,8 +117,6 @@ namespace UnityEngine
         {
             _stack.Push(routine);
         }
-
-        internal bool Done => _stack.Count == 0;
 
         internal bool Advance()
         {

@@ -13,7 +13,6 @@ namespace UnityEngine
 
         public static void Step()
         {
-            Time.frameCount++;
             Time.time += Time.deltaTime;
             ForEachBehaviour(b =>
             {
@@ -153,7 +152,5 @@ namespace UnityEngine
         public static float time { get; internal set; }
 
         public static double timeAsDouble => time;
-
-        public static int frameCount { get; internal set; }
     }
 }

@@ -18,10 +18,6 @@ namespace UnityEngine
         internal bool _dontDestroyOnLoad;
         private bool _activeSelf = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;

@@ -14,8 +14,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
 
-        public Vector3 point { get; internal set; }
-
         public Vector3 normal { get; internal set; }
 
         public float distance { get; internal set; }
@@ -159,7 +157,7 @@ namespace UnityEngine
                     && distance <= maxDistance && (!any || distance < hitInfo.distance))
                 {
                     any = true;
-                    hitInfo = new RaycastHit { collider = collider, point = ray.GetPoint(distance), normal = normal, distance = distance };
+                    hitInfo = new RaycastHit { collider = collider, normal = normal, distance = distance };
                 }
             }
             return any;

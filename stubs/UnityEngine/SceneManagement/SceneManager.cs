@@ -4,13 +4,11 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int handle { get; internal set; }
-
-        public string name { get; internal set; }
     }
 
     public static class SceneManager
     {
-        private static Scene _active = new Scene { handle = 1, name = "Main" };
+        private static Scene _active = new Scene { handle = 1 };
 
         public static Scene GetActiveScene()
         {
@@ -27,7 +25,7 @@ namespace UnityEngine.SceneManagement
                     EngineLoop.DestroyNow(root);
                 }
             }
-            _active = new Scene { handle = _active.handle + 1, name = sceneName };
+            _active = new Scene { handle = _active.handle + 1 };
         }
     }
 }
