@@ -24,7 +24,6 @@ namespace Alranix.REPO.TheGrid
                 _camera = camera;
                 _cameraClearFlags = camera.clearFlags;
                 camera.clearFlags = CameraClearFlags.SolidColor;
-                camera.backgroundColor = RenderSettings.fogColor;
             }
 
             if (root == null)
