@@ -334,58 +334,34 @@ namespace UnityEngine
 
     public struct Rect
     {
-        private float xValue;
-        private float yValue;
-        private float widthValue;
-        private float heightValue;
-
         public Rect(float x, float y, float width, float height)
         {
-            xValue = x;
-            yValue = y;
-            widthValue = width;
-            heightValue = height;
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
         }
 
-        public float x
-        {
-            get => xValue;
-            set => xValue = value;
-        }
+        public float x { get; }
 
-        public float y
-        {
-            get => yValue;
-            set => yValue = value;
-        }
+        public float y { get; }
 
-        public float width
-        {
-            get => widthValue;
-            set => widthValue = value;
-        }
+        public float width { get; }
 
-        public float height
-        {
-            get => heightValue;
-            set => heightValue = value;
-        }
+        public float height { get; }
     }
 
     public struct Ray
     {
-        private Vector3 originValue;
-        private Vector3 directionValue;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
-            originValue = origin;
-            directionValue = direction.normalized;
+            this.origin = origin;
+            this.direction = direction.normalized;
         }
 
-        public Vector3 origin => originValue;
+        public Vector3 origin { get; }
 
-        public Vector3 direction => directionValue;
+        public Vector3 direction { get; }
     }
 
     public static class Mathf
