@@ -6,12 +6,7 @@ namespace Alranix.REPO.TheGrid.Tests;
 
 public class CrashTests
 {
-    private static Transform[] Named(string name)
-    {
-        return Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith(name)).ToArray();
-    }
-
-    private static bool BikeShown(int viewId) => Named("Alranix Grid Trails").Single().GetComponentsInChildren<Transform>(true).Single(t => t.name == "Alranix Light Bike " + viewId).gameObject.activeSelf;
+    private static bool BikeShown(int viewId) => Game.Named("Alranix Grid Trails").Single().GetComponentsInChildren<Transform>(true).Single(t => t.name == "Alranix Light Bike " + viewId).gameObject.activeSelf;
 
     // Moves the remote rider Bob as the network would: along x = -40 toward -z at 10 m/s, from z = fromZ.
     private static void RideBob(float fromZ, float seconds)
@@ -29,7 +24,7 @@ public class CrashTests
     {
         Game.Race(new Vector3(-68f, 1f, -20f), players: 2, trailLifetime: 1f);
         RideBob(3f, 1.5f);
-        Transform[] walls = Named("Trail Body");
+        Transform[] walls = Game.Named("Trail Body");
         Assert.InRange(walls.Length, 80, 110);
         Assert.All(walls, wall => Assert.Null(wall.GetComponent<Collider>()));
         Assert.All(walls.Where(w => w.position.z < -15f), wall => Assert.InRange(wall.position.x, -64f, -30f));
@@ -39,7 +34,7 @@ public class CrashTests
         Assert.False(BikeShown(2001));
         Assert.True(BikeShown(1001));
         Assert.Equal("YOU WIN", Game.Center);
-        Assert.Equal(3, Named("Alranix Grid ").Count(t => t.name is "Alranix Grid Shockwave" or "Alranix Grid Flash") + Named("One shot audio").Length);
+        Assert.Equal(3, Game.Named("Alranix Grid ").Count(t => t.name is "Alranix Grid Shockwave" or "Alranix Grid Flash") + Game.Named("One shot audio").Length);
     }
 
     [Fact]
@@ -70,8 +65,8 @@ public class CrashTests
         Assert.False(BikeShown(1001));
         Assert.True(Game.Avatar(0).deadSet);
         Assert.Equal("BOB WINS", Game.Center);
-        Assert.Equal(24, Named("Alranix Grid Shard").Length);
-        Assert.Same(GridAudio.ExplosionClip, Named("One shot audio").Single().GetComponent<AudioSource>().clip);
+        Assert.Equal(24, Game.Named("Alranix Grid Shard").Length);
+        Assert.Same(GridAudio.ExplosionClip, Game.Named("One shot audio").Single().GetComponent<AudioSource>().clip);
     }
 
     [Fact]

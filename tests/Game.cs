@@ -83,5 +83,8 @@ internal static class Game
 
     public static Transform Local => PlayerController.instance.transform;
 
+    // The active objects whose names start with prefix.
+    public static Transform[] Named(string prefix) => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith(prefix)).ToArray();
+
     public static PlayerAvatar Avatar(int index) => GameDirector.instance.PlayerList[index];
 }

@@ -7,11 +7,6 @@ namespace Alranix.REPO.TheGrid.Tests;
 
 public class LevelTests
 {
-    private static Transform[] Named(string name)
-    {
-        return Object.FindObjectsOfType<Transform>().Where(t => t.name == name).ToArray();
-    }
-
     [Fact]
     public void TheGridIsGeneratedUnderTheLevelParentAndThePlayerPutOnASpawnPoint()
     {

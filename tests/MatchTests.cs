@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -6,11 +5,6 @@ namespace Alranix.REPO.TheGrid.Tests;
 
 public class MatchTests
 {
-    private static Transform[] Named(string name)
-    {
-        return Object.FindObjectsOfType<Transform>().Where(t => t.name == name).ToArray();
-    }
-
     [Fact]
     public void AMatchGoesFromGetReadyThroughTheCountdownAndRaceToGameOverAndTheNextLevel()
     {
@@ -23,7 +17,7 @@ public class MatchTests
         Game.Until(() => Game.Center == "1 | GET READY", 1.1f);
         Game.Until(() => Game.Center == string.Empty, 1.1f);
         Game.Frames(0.5f);
-        Assert.NotEmpty(Named("Trail Body"));
+        Assert.NotEmpty(Game.Named("Trail Body"));
 
         Game.Until(() => Game.Center == "GAME OVER", 10f);
         Assert.True(Game.Avatar(0).deadSet);
