@@ -112,18 +112,21 @@ namespace UnityEngine
     {
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         private float _resumeAt;
+        private float _advancedAt = -1f;
 
         internal Coroutine(IEnumerator routine)
         {
             _stack.Push(routine);
         }
 
+        // Runs up to the next yield once a frame: a coroutine started this frame waits for the next one.
         internal bool Advance()
         {
-            if (Time.time < _resumeAt)
+            if (Time.time < _resumeAt || _advancedAt == Time.time)
             {
                 return true;
             }
+            _advancedAt = Time.time;
             try
             {
                 while (_stack.Count > 0)
