@@ -6,8 +6,6 @@ namespace Alranix.REPO.TheGrid.Tests;
 
 public class CrashTests
 {
-    private static bool BikeShown(int viewId) => Game.Named("Alranix Grid Trails").Single().GetComponentsInChildren<Transform>(true).Single(t => t.name == "Alranix Light Bike " + viewId).gameObject.activeSelf;
-
     // Moves the remote rider Bob as the network would: along x = -40 toward -z at 10 m/s, from z = fromZ.
     private static void RideBob(float fromZ, float seconds)
     {
@@ -28,11 +26,11 @@ public class CrashTests
         Assert.InRange(walls.Length, 80, 110);
         Assert.All(walls, wall => Assert.Null(wall.GetComponent<Collider>()));
         Assert.All(walls.Where(w => w.position.z < -15f), wall => Assert.InRange(wall.position.x, -64f, -30f));
-        Assert.True(BikeShown(2001));
+        Assert.True(Game.BikeShown(2001));
 
         RideBob(3f - 15f, 1f);
-        Assert.False(BikeShown(2001));
-        Assert.True(BikeShown(1001));
+        Assert.False(Game.BikeShown(2001));
+        Assert.True(Game.BikeShown(1001));
         Assert.Equal("YOU WIN", Game.Center);
         Assert.Equal(3, Game.Named("Alranix Grid ").Count(t => t.name is "Alranix Grid Shockwave" or "Alranix Grid Flash") + Game.Named("One shot audio").Length);
     }
@@ -42,7 +40,7 @@ public class CrashTests
     {
         Game.Race(new Vector3(-68f, 1f, -20f), players: 2, trailLifetime: 1f);
         RideBob(13f, 4f);
-        Assert.True(BikeShown(2001));
+        Assert.True(Game.BikeShown(2001));
         Assert.Equal(string.Empty, Game.Center);
     }
 
@@ -51,9 +49,9 @@ public class CrashTests
     {
         Game.Race(new Vector3(-68f, 1f, -20f), players: 2);
         Game.Frames(1.1f);
-        Assert.True(BikeShown(2001));
+        Assert.True(Game.BikeShown(2001));
         Game.Frames(0.8f);
-        Assert.False(BikeShown(2001));
+        Assert.False(Game.BikeShown(2001));
         Assert.Equal("YOU WIN", Game.Center);
     }
 
@@ -62,7 +60,7 @@ public class CrashTests
     {
         Game.Race(new Vector3(66f, 1f, -20f), players: 2);
         RideBob(30f, 1.4f);
-        Assert.False(BikeShown(1001));
+        Assert.False(Game.BikeShown(1001));
         Assert.True(Game.Avatar(0).deadSet);
         Assert.Equal("BOB WINS", Game.Center);
         Assert.Equal(24, Game.Named("Alranix Grid Shard").Length);
@@ -75,7 +73,7 @@ public class CrashTests
         Game.Race(new Vector3(-68f, 1f, -20f), players: 2);
         Game.Avatar(1).playerHealth.Hurt(100, false);
         RideBob(30f, 1.3f);
-        Assert.False(BikeShown(2001));
+        Assert.False(Game.BikeShown(2001));
     }
 
     [Fact]

@@ -86,5 +86,8 @@ internal static class Game
     // The active objects whose names start with prefix.
     public static Transform[] Named(string prefix) => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith(prefix)).ToArray();
 
+    // Whether the bike of the rider with this view id is shown.
+    public static bool BikeShown(int viewId) => Named("Alranix Grid Trails").Single().GetComponentsInChildren<Transform>(true).Single(t => t.name == "Alranix Light Bike " + viewId).gameObject.activeSelf;
+
     public static PlayerAvatar Avatar(int index) => GameDirector.instance.PlayerList[index];
 }

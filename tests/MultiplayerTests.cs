@@ -15,7 +15,8 @@ public class MultiplayerTests
         Game.Until(() => Game.Center == "YOU WIN", 3f);
         Assert.Equal(3, PhotonNetwork.RoomCache.Count);
         Assert.Equal((byte)195, PhotonNetwork.RoomCache[0].code);
-        Assert.Equal(end, (double)PhotonNetwork.RoomCache[0].content, 1);
+        // The race starts in the first frame at or after the cached end time; 0.021 s is one frame with float clock rounding.
+        Assert.InRange(end - (double)PhotonNetwork.RoomCache[0].content, 0.0, 0.021);
         Assert.Equal(((byte)196, (object)2001), PhotonNetwork.RoomCache[1]);
         Assert.Equal(((byte)197, (object)1001), PhotonNetwork.RoomCache[2]);
 
@@ -42,7 +43,9 @@ public class MultiplayerTests
         Game.Until(() => Game.Center == string.Empty, 3.1f);
         Assert.Equal(40, Game.Mph);
 
+        Assert.True(Game.BikeShown(1001));
         PhotonNetwork.NetworkingClient.Deliver(196, 1001);
+        Assert.False(Game.BikeShown(1001));
         PhotonNetwork.NetworkingClient.Deliver(197, 2001);
         Game.Frames(0.02f);
         Assert.Equal("YOU WIN", Game.Center);
