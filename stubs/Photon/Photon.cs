@@ -32,9 +32,7 @@ namespace Photon.Realtime
 
     public enum ReceiverGroup
     {
-        Others = 0,
-        All = 1,
-        MasterClient = 2
+        Others = 0
     }
 
     public class RaiseEventOptions
@@ -65,7 +63,6 @@ namespace Photon.Pun
     {
         All,
         Others,
-        MasterClient,
         AllBuffered
     }
 

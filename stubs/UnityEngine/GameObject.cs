@@ -7,7 +7,6 @@ namespace UnityEngine
     public enum PrimitiveType
     {
         Sphere,
-        Capsule,
         Cylinder,
         Cube
     }

@@ -29,7 +29,6 @@ namespace UnityEngine
     public enum LightType
     {
         Spot,
-        Directional,
         Point
     }
 
@@ -167,24 +166,14 @@ namespace UnityEngine
 
     public class Texture2D : Object
     {
-        private readonly Color[] _pixels;
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            this.width = width;
-            this.height = height;
-            _pixels = new Color[width * height];
         }
-
-        public int width { get; }
-
-        public int height { get; }
 
         public TextureWrapMode wrapMode { get; set; }
 
         public void SetPixel(int x, int y, Color color)
         {
-            _pixels[y * width + x] = color;
         }
 
         public void Apply()

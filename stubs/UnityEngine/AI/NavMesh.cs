@@ -12,9 +12,7 @@ namespace Unity.AI.Navigation
 {
     public enum CollectObjects
     {
-        All,
-        Volume,
-        Children
+        All
     }
 
     public sealed class NavMeshSurface : UnityEngine.Behaviour

@@ -14,8 +14,7 @@ namespace UnityEngine.UI
     {
         public enum Type
         {
-            Simple,
-            Sliced
+            Simple
         }
 
         public Sprite sprite { get; set; }
