@@ -77,6 +77,14 @@ public class CrashTests
     }
 
     [Fact]
+    public void ARiderWhoLeavesTheRoomNoLongerCountsAndTheOtherWins()
+    {
+        Game.Race(new Vector3(-68f, 1f, -20f), players: 2);
+        Object.Destroy(Game.Avatar(1).gameObject);
+        Game.Until(() => Game.Center == "YOU WIN", 2f);
+    }
+
+    [Fact]
     public void ARiderTurningIntoItsOwnWallIsEliminated()
     {
         Game.Race(new Vector3(26f, 1f, 0f));

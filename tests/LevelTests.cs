@@ -26,6 +26,9 @@ public class LevelTests
         Assert.Equal(8, root.GetComponentsInChildren<SpawnPoint>(true).Length);
         Assert.All(root.GetComponentsInChildren<LevelPoint>(true), p => Assert.True(p.inStartRoom));
         Assert.Equal(2, root.GetComponentsInChildren<LevelPoint>(true).Length);
+        Transform[] upper = root.GetComponentsInChildren<Transform>(true).Where(t => t.localPosition.y > 5f).ToArray();
+        Assert.Equal(3, upper.Count(t => t.name == "Boost Pad" && t.localPosition.y - t.localScale.y * 0.5f >= 12.69f));
+        Assert.All(upper.Where(t => t.name.StartsWith("Grid Line")), l => Assert.True(Mathf.Max(Mathf.Abs(l.localPosition.x) - l.localScale.x * 0.5f, Mathf.Abs(l.localPosition.z) - l.localScale.z * 0.5f) >= 12.99f));
         Assert.True(ValuableDirector.instance.setupComplete && ValuableDirector.instance.valuablesSpawned);
         Assert.Equal(UnityEngine.AI.NavMeshCollectGeometry.PhysicsColliders, generator.GetComponent<Unity.AI.Navigation.NavMeshSurface>().useGeometry);
         Assert.Equal(1, generator.playerSpawned);

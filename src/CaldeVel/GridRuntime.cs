@@ -844,7 +844,7 @@ namespace Alranix.REPO.TheGrid
             int lastAlive = -1;
             for (int i = 0; i < _cycles.Count; i++)
             {
-                if (!_cycles[i].Eliminated)
+                if (!_cycles[i].Eliminated && _cycles[i].IsValid)
                 {
                     alive++;
                     lastAlive = _cycles[i].ViewId;

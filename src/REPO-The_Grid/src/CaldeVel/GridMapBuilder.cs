@@ -77,8 +77,8 @@ internal static class GridMapBuilder
         CreateBox(parent, "Top Deck West", new Vector3(-edge, y, 0f),
             new Vector3(farHalf * 2f, DeckThickness, 26f), GridMaterials.DeckMaterial, solid: true);
 
-        BuildGridLines(parent, y: y + DeckThickness * 0.5f + LineSurfaceOffset, half: TopHalf, spacing: 10f);
-        BuildMajorGridLines(parent, y: y + DeckThickness * 0.5f + LineSurfaceOffset + 0.02f, half: TopHalf, spacing: 20f);
+        BuildGridLines(parent, y: y + DeckThickness * 0.5f + LineSurfaceOffset, half: TopHalf, spacing: 10f, hole: HoleHalf);
+        BuildMajorGridLines(parent, y: y + DeckThickness * 0.5f + LineSurfaceOffset + 0.02f, half: TopHalf, spacing: 20f, hole: HoleHalf);
     }
 
     private static void BuildRamps(Transform parent, GridMap map)
@@ -135,9 +135,9 @@ internal static class GridMapBuilder
             new(30f, 0f, 30f),
             new(0f, 0f, -48f),
             new(0f, 0f, 48f),
-            new(0f, TopDeckY, 30f),
-            new(0f, TopDeckY, -30f),
-            new(30f, TopDeckY, 0f),
+            new(0f, TopDeckY + DeckThickness * 0.5f, 30f),
+            new(0f, TopDeckY + DeckThickness * 0.5f, -30f),
+            new(30f, TopDeckY + DeckThickness * 0.5f, 0f),
         };
 
         foreach (var p in positions)
@@ -170,22 +170,37 @@ internal static class GridMapBuilder
         go.transform.localRotation = Quaternion.Euler(0f, 45f, 0f);
     }
 
-    private static void BuildGridLines(Transform parent, float y, float half, float spacing)
+    private static void BuildGridLines(Transform parent, float y, float half, float spacing, float hole = 0f)
     {
         const float t = 0.12f;
         for (float x = -half; x <= half + 0.01f; x += spacing)
-            CreateBox(parent, "Grid Line X", new Vector3(x, y, 0f), new Vector3(t, 0.04f, half * 2f), GridMaterials.GridLineMaterial, solid: false);
+            CreateGridLine(parent, "Grid Line X", new Vector3(x, y, 0f), new Vector3(t, 0.04f, half * 2f), GridMaterials.GridLineMaterial, Mathf.Abs(x) < hole ? hole : 0f);
         for (float z = -half; z <= half + 0.01f; z += spacing)
-            CreateBox(parent, "Grid Line Z", new Vector3(0f, y, z), new Vector3(half * 2f, 0.04f, t), GridMaterials.GridLineMaterial, solid: false);
+            CreateGridLine(parent, "Grid Line Z", new Vector3(0f, y, z), new Vector3(half * 2f, 0.04f, t), GridMaterials.GridLineMaterial, Mathf.Abs(z) < hole ? hole : 0f);
     }
 
-    private static void BuildMajorGridLines(Transform parent, float y, float half, float spacing)
+    private static void BuildMajorGridLines(Transform parent, float y, float half, float spacing, float hole = 0f)
     {
         const float t = 0.24f;
         for (float x = -half; x <= half + 0.01f; x += spacing)
-            CreateBox(parent, "Grid Line Major X", new Vector3(x, y, 0f), new Vector3(t, 0.05f, half * 2f), GridMaterials.GridLineMajorMaterial, solid: false);
+            CreateGridLine(parent, "Grid Line Major X", new Vector3(x, y, 0f), new Vector3(t, 0.05f, half * 2f), GridMaterials.GridLineMajorMaterial, Mathf.Abs(x) < hole ? hole : 0f);
         for (float z = -half; z <= half + 0.01f; z += spacing)
-            CreateBox(parent, "Grid Line Major Z", new Vector3(0f, y, z), new Vector3(half * 2f, 0.05f, t), GridMaterials.GridLineMajorMaterial, solid: false);
+            CreateGridLine(parent, "Grid Line Major Z", new Vector3(0f, y, z), new Vector3(half * 2f, 0.05f, t), GridMaterials.GridLineMajorMaterial, Mathf.Abs(z) < hole ? hole : 0f);
+    }
+
+    // A line that crosses the upper deck's hole is drawn as two runs, one on each side of the hole.
+    private static void CreateGridLine(Transform parent, string name, Vector3 center, Vector3 size, Material material, float hole)
+    {
+        if (hole <= 0f)
+        {
+            CreateBox(parent, name, center, size, material, solid: false);
+            return;
+        }
+        Vector3 axis = size.z > size.x ? Vector3.forward : Vector3.right;
+        float run = Vector3.Dot(size, axis) * 0.5f - hole;
+        Vector3 runSize = size - axis * (run + 2f * hole);
+        CreateBox(parent, name, center + axis * (hole + run * 0.5f), runSize, material, solid: false);
+        CreateBox(parent, name, center - axis * (hole + run * 0.5f), runSize, material, solid: false);
     }
 
     private static void BuildDeckTrim(Transform parent, float y, float half)
