@@ -174,29 +174,30 @@ internal static class GridMapBuilder
     {
         const float t = 0.12f;
         for (float x = -half; x <= half + 0.01f; x += spacing)
-            CreateGridLine(parent, "Grid Line X", new Vector3(x, y, 0f), new Vector3(t, 0.04f, half * 2f), GridMaterials.GridLineMaterial, Mathf.Abs(x) < hole ? hole : 0f);
+            CreateGridLine(parent, "Grid Line X", new Vector3(x, y, 0f), new Vector3(t, 0.04f, half * 2f), GridMaterials.GridLineMaterial, hole);
         for (float z = -half; z <= half + 0.01f; z += spacing)
-            CreateGridLine(parent, "Grid Line Z", new Vector3(0f, y, z), new Vector3(half * 2f, 0.04f, t), GridMaterials.GridLineMaterial, Mathf.Abs(z) < hole ? hole : 0f);
+            CreateGridLine(parent, "Grid Line Z", new Vector3(0f, y, z), new Vector3(half * 2f, 0.04f, t), GridMaterials.GridLineMaterial, hole);
     }
 
     private static void BuildMajorGridLines(Transform parent, float y, float half, float spacing, float hole = 0f)
     {
         const float t = 0.24f;
         for (float x = -half; x <= half + 0.01f; x += spacing)
-            CreateGridLine(parent, "Grid Line Major X", new Vector3(x, y, 0f), new Vector3(t, 0.05f, half * 2f), GridMaterials.GridLineMajorMaterial, Mathf.Abs(x) < hole ? hole : 0f);
+            CreateGridLine(parent, "Grid Line Major X", new Vector3(x, y, 0f), new Vector3(t, 0.05f, half * 2f), GridMaterials.GridLineMajorMaterial, hole);
         for (float z = -half; z <= half + 0.01f; z += spacing)
-            CreateGridLine(parent, "Grid Line Major Z", new Vector3(0f, y, z), new Vector3(half * 2f, 0.05f, t), GridMaterials.GridLineMajorMaterial, Mathf.Abs(z) < hole ? hole : 0f);
+            CreateGridLine(parent, "Grid Line Major Z", new Vector3(0f, y, z), new Vector3(half * 2f, 0.05f, t), GridMaterials.GridLineMajorMaterial, hole);
     }
 
     // A line that crosses the upper deck's hole is drawn as two runs, one on each side of the hole.
     private static void CreateGridLine(Transform parent, string name, Vector3 center, Vector3 size, Material material, float hole)
     {
-        if (hole <= 0f)
+        bool alongZ = size.z > size.x;
+        if (Mathf.Abs(alongZ ? center.x : center.z) >= hole)
         {
             CreateBox(parent, name, center, size, material, solid: false);
             return;
         }
-        Vector3 axis = size.z > size.x ? Vector3.forward : Vector3.right;
+        Vector3 axis = alongZ ? Vector3.forward : Vector3.right;
         float run = Vector3.Dot(size, axis) * 0.5f - hole;
         Vector3 runSize = size - axis * (run + 2f * hole);
         CreateBox(parent, name, center + axis * (hole + run * 0.5f), runSize, material, solid: false);
