@@ -58,8 +58,8 @@ internal static class GridLevelRegistry
     public static Level RegisterGridLevel()
     {
         Level level = ScriptableObject.CreateInstance<Level>();
-        level.name = "Level - CaldeVel";
-        level.NarrativeName = "Alranix - The Grid";
+        level.name = CaldeVelPlugin.GridLevelName;
+        level.NarrativeName = CaldeVelPlugin.GridDisplayName;
 
         LevelValuables levelValuables = ScriptableObject.CreateInstance<LevelValuables>();
         levelValuables.name = "Valuables - CaldeVel";

@@ -124,7 +124,7 @@ namespace Alranix.REPO.TheGrid
 
             if (__instance.levelNameText != null)
             {
-                __instance.levelNameText.text = "Alranix - The Grid";
+                __instance.levelNameText.text = CaldeVelPlugin.GridDisplayName;
                 __instance.levelNameText.color = new Color(0.5f, 1f, 0.7f);
                 __instance.levelNameText.gameObject.SetActive(true);
                 __instance.levelNameText.transform.SetAsLastSibling();
