@@ -294,7 +294,7 @@ namespace Alranix.REPO.TheGrid
                 if (dx * dx + dz * dz <= _map.JumpRadius * _map.JumpRadius)
                 {
                     _pendingJumpVelocity = JumpVelocity;
-                    _jumpCooldown = RaceArmSeconds;
+                    _jumpCooldown = 1.2f;
                     return;
                 }
             }
@@ -921,7 +921,7 @@ namespace Alranix.REPO.TheGrid
                 Destroy(ringCollider);
             }
             ring.transform.position = origin;
-            ring.transform.localScale = Vector3.one * RaceArmSeconds;
+            ring.transform.localScale = Vector3.one * 1.2f;
             MeshRenderer ringRenderer = ring.GetComponent<MeshRenderer>();
             if (ringRenderer != null)
             {
@@ -977,7 +977,7 @@ namespace Alranix.REPO.TheGrid
             while (elapsed < 0.55f && ring != null)
             {
                 elapsed += Time.deltaTime;
-                float size = Mathf.Lerp(RaceArmSeconds, 9f, elapsed / 0.55f);
+                float size = Mathf.Lerp(1.2f, 9f, elapsed / 0.55f);
                 ring.localScale = Vector3.one * size;
                 yield return null;
             }
