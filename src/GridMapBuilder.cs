@@ -111,7 +111,7 @@ internal static class GridMapBuilder
     {
         float x = width * 0.5f - 0.1f;
         float z = length * 0.5f - 0.1f;
-        float top = RampThickness * 0.5f + 0.06f;
+        float top = RampThickness * 0.5f + LineSurfaceOffset;
 
         CreateRampLine(parent, rampName + " Left Edge", center, rot, new Vector3(-x, top, 0f), new Vector3(0.2f, 0.05f, length));
         CreateRampLine(parent, rampName + " Right Edge", center, rot, new Vector3(x, top, 0f), new Vector3(0.2f, 0.05f, length));
@@ -208,10 +208,10 @@ internal static class GridMapBuilder
     {
         float inset = half - 0.6f;
         float thick = 0.4f;
-        CreateBox(parent, "Deck Trim North", new Vector3(0f, y, inset), new Vector3(inset * 2f, LineSurfaceOffset, thick), GridMaterials.DeckTrimMaterial, solid: false);
-        CreateBox(parent, "Deck Trim South", new Vector3(0f, y, -inset), new Vector3(inset * 2f, LineSurfaceOffset, thick), GridMaterials.DeckTrimMaterial, solid: false);
-        CreateBox(parent, "Deck Trim East", new Vector3(inset, y, 0f), new Vector3(thick, LineSurfaceOffset, inset * 2f), GridMaterials.DeckTrimMaterial, solid: false);
-        CreateBox(parent, "Deck Trim West", new Vector3(-inset, y, 0f), new Vector3(thick, LineSurfaceOffset, inset * 2f), GridMaterials.DeckTrimMaterial, solid: false);
+        CreateBox(parent, "Deck Trim North", new Vector3(0f, y, inset), new Vector3(inset * 2f, 0.06f, thick), GridMaterials.DeckTrimMaterial, solid: false);
+        CreateBox(parent, "Deck Trim South", new Vector3(0f, y, -inset), new Vector3(inset * 2f, 0.06f, thick), GridMaterials.DeckTrimMaterial, solid: false);
+        CreateBox(parent, "Deck Trim East", new Vector3(inset, y, 0f), new Vector3(thick, 0.06f, inset * 2f), GridMaterials.DeckTrimMaterial, solid: false);
+        CreateBox(parent, "Deck Trim West", new Vector3(-inset, y, 0f), new Vector3(thick, 0.06f, inset * 2f), GridMaterials.DeckTrimMaterial, solid: false);
     }
 
     private static void BuildWallTrim(Transform parent)
@@ -274,7 +274,7 @@ internal static class GridMapBuilder
 
     private static void BuildCenterRings(Transform parent, float y)
     {
-        BuildRing(parent, new Vector3(0f, y, 0f), radius: TopDeckY, segments: 48, thickness: 0.3f, GridMaterials.GridLineMajorMaterial);
+        BuildRing(parent, new Vector3(0f, y, 0f), radius: 12f, segments: 48, thickness: 0.3f, GridMaterials.GridLineMajorMaterial);
         BuildRing(parent, new Vector3(0f, y, 0f), radius: 7f, segments: 36, thickness: 0.22f, GridMaterials.GridLineMaterial);
     }
 
@@ -300,10 +300,10 @@ internal static class GridMapBuilder
         float y = TopDeckY + DeckThickness * 0.5f + LineSurfaceOffset + 0.03f;
         float r = HoleHalf + 0.4f; // sits on the upper deck just beyond the hole's edge
         const float t = 0.5f;
-        CreateBox(parent, "Hole Frame North", new Vector3(0f, y, r), new Vector3(r * 2f, LineSurfaceOffset, t), GridMaterials.GridLineMajorMaterial, solid: false);
-        CreateBox(parent, "Hole Frame South", new Vector3(0f, y, -r), new Vector3(r * 2f, LineSurfaceOffset, t), GridMaterials.GridLineMajorMaterial, solid: false);
-        CreateBox(parent, "Hole Frame East", new Vector3(r, y, 0f), new Vector3(t, LineSurfaceOffset, r * 2f), GridMaterials.GridLineMajorMaterial, solid: false);
-        CreateBox(parent, "Hole Frame West", new Vector3(-r, y, 0f), new Vector3(t, LineSurfaceOffset, r * 2f), GridMaterials.GridLineMajorMaterial, solid: false);
+        CreateBox(parent, "Hole Frame North", new Vector3(0f, y, r), new Vector3(r * 2f, 0.06f, t), GridMaterials.GridLineMajorMaterial, solid: false);
+        CreateBox(parent, "Hole Frame South", new Vector3(0f, y, -r), new Vector3(r * 2f, 0.06f, t), GridMaterials.GridLineMajorMaterial, solid: false);
+        CreateBox(parent, "Hole Frame East", new Vector3(r, y, 0f), new Vector3(t, 0.06f, r * 2f), GridMaterials.GridLineMajorMaterial, solid: false);
+        CreateBox(parent, "Hole Frame West", new Vector3(-r, y, 0f), new Vector3(t, 0.06f, r * 2f), GridMaterials.GridLineMajorMaterial, solid: false);
     }
 
     private static void BuildLights(Transform parent)
