@@ -64,9 +64,8 @@ internal static class GridMapBuilder
     private static void BuildTopDeck(Transform parent)
     {
         float y = TopDeckY;
-        float gap = HoleHalf;
         float farHalf = 13.5f;
-        float edge = gap + farHalf;
+        float edge = HoleHalf + farHalf;
 
         CreateBox(parent, "Top Deck North", new Vector3(0f, y, edge),
             new Vector3(TopHalf * 2f, DeckThickness, farHalf * 2f), GridMaterials.DeckMaterial, solid: true);
